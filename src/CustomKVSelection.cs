@@ -114,6 +114,9 @@ public class CustomKVSelection : SCADACalcBase
 
         base.Initialize();
 
+        if (Settings.TryGetValue(nameof(NominalKVs), out string setting))
+            NominalKVs = setting;
+
         m_nominalKVs = parseNominalKVs(NominalKVs);
 
         if (m_nominalKVs.Length == 0)

@@ -5,7 +5,6 @@ using System.Data;
 using System.Text;
 using GSF;
 using GSF.Collections;
-using GSF.Data;
 using GSF.IO;
 using GSF.TimeSeries;
 using GSF.TimeSeries.Adapters;

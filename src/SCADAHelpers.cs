@@ -7,8 +7,6 @@ using System.Text;
 using GSF;
 using GSF.Collections;
 using GSF.Configuration;
-using GSF.Data;
-using GSF.Data.Model;
 using GSF.IO;
 using GSF.TimeSeries;
 using GSF.TimeSeries.Adapters;

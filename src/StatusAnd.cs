@@ -65,14 +65,14 @@ public class StatusAnd : SCADACalcBase
                                 SignalType.DIGI,
                                 SlotArityRole.Repeatable,
                                 RoleName: "operand",
-                                PairingCode: "AND"),
+                                ShortToken: "AND"),
                 populatedSlotCount - 1),
             new ArgumentSlot(2,
                              SlotDirection.Output,
                              SignalType.DIGI,
                              SlotArityRole.Fixed,
                              RoleName: "result",
-                             PairingCode: "OUT")
+                             ShortToken: "OUT")
         ];
 
     // ----- per-instance capabilities, detected once at Initialize -----
