@@ -38,12 +38,12 @@ public class ImmediateMeasurements : IEnumerable<IMeasurement>
     /// <summary>
     /// Gets or sets how far, in seconds, a timestamp may lie before real time.
     /// </summary>
-    public double LagTime { get; set; } = 10.0D;
+    public double LagTime { get; set; } = 1200.0D;
 
     /// <summary>
     /// Gets or sets how far, in seconds, a timestamp may lie after real time.
     /// </summary>
-    public double LeadTime { get; set; } = 10.0D;
+    public double LeadTime { get; set; } = 1200.0D;
 
     /// <summary>
     /// Gets or sets what is done with a measurement outside the lag/lead window.

@@ -53,14 +53,16 @@ public class RuleTests
     }
 
     [Theory]
-    [InlineData(typeof(AnalogAdd), "InputMeasurementKeys={A1;A2;A3}; OutputMeasurements={A4}", "A1=2 A2=3",
+    [InlineData(typeof(AnalogAdd), "InputMeasurementKeys={A1;A2;A3}; OutputMeasurements={A4}", "A1=2 A2=3", "Calculated 2 so far...",
         "Latest measurements: 2 of 3 measurements(s) received", "A3 = <not yet received>", "Last calculated outputs: 1 of 1 measurement(s) published", "A4 = 5 @")]
-    [InlineData(typeof(StatusTopologyLive), "InputMeasurementKeys={D1;D2}", "D1=1",
+    [InlineData(typeof(StatusTopologyLive), "InputMeasurementKeys={D1;D2}", "D1=1", "Filtered 1 so far...",
         "Last processed inputs: 1 of 2 measurement(s) processed", "D1 = 1 @", "D2 = <not yet processed>", "Measurement tracking: Enabled")]
-    public void StatusListsInputsReceivedAndOutputsPublished(Type adapterType, string connectionString, string batch, params string[] lines)
+    public void StatusListsInputsReceivedAndOutputsPublished(Type adapterType, string connectionString, string batch, string shortStatus, params string[] lines)
     {
         using Host host = new(adapterType, connectionString);
         host.Feed(batch);
+
+        Assert.Equal(shortStatus, host.Adapter.GetShortStatus(40).Trim());
 
         foreach (string line in lines)
             Assert.Contains(line, host.Adapter.Status);
