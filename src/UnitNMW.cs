@@ -20,7 +20,13 @@ namespace SeldeRex
         public override IReadOnlyList<ArgumentSlot> GetArgumentLayout(int populatedSlotCount)
         {
             // Slot count must be 3N+1: one plant total, then N unit MWs, N breakers and N outputs,
-            // in that order.
+            // in that order. Example: one plant total, two MWs, two breakers and two outputs make
+            // 7, which is 3*2+1.
+            if ((populatedSlotCount - 1) % 3 != 0)
+            {
+                throw new InvalidOperationException("Total CIM slot count must be of the form 3N+1 (plant total plus N unit MWs, N unit breakers, and N outputs).");
+            }
+
             int numUnits = (populatedSlotCount - 1) / 3;
             var slots = new ArgumentSlot[populatedSlotCount];
 
@@ -45,17 +51,6 @@ namespace SeldeRex
         }
 
         public override bool CommutativeVariableInputs => false;
-
-        public override void Initialize()
-        {
-            base.Initialize();
-            // Example: one plant total, two MWs, two breakers and two outputs make 7, which is
-            // 3*2+1.
-            if ((InputMeasurementKeys.Length + OutputMeasurements.Length - 1) % 3 != 0)
-            {
-                throw new InvalidOperationException("Total CIM slot count must be of the form 3N+1 (plant total plus N unit MWs, N unit breakers, and N outputs).");
-            }
-        }
 
         protected override void OnProcessMeasurements(IEnumerable<IMeasurement> measurements)
         {

@@ -20,6 +20,7 @@ public class RuleTests
     [InlineData(typeof(CustomIntegrationSum), "InputMeasurementKeys={A1;D1}; OutputMeasurements={A2;A3}; reset_trigger={;}", "Failed to parse additional input parameter \"reset_trigger\"")]
     [InlineData(typeof(CustomIntegrationSum), "InputMeasurementKeys={A1;D1}; OutputMeasurements={A2;A3}; reset_trigger=NOPE", "did not resolve to a known measurement")]
     [InlineData(typeof(AnalogAdd), "InputMeasurementKeys={A1;A2}; OutputMeasurements={A3}; EvaluationMode=Scheduled", "ScheduleInterval must be greater than zero")]
+    [InlineData(typeof(UnitNMW), "InputMeasurementKeys={A1;A2;D1;A3}; OutputMeasurements={A4}", "Total CIM slot count must be of the form 3N+1")]
     [InlineData(typeof(CustomKVSelection), "InputMeasurementKeys={A1;A2;A3}; OutputMeasurements={A4}; NominalKVs=115,230", "NominalKVs count (2) does not match input measurement count (3)")]
     [InlineData(typeof(CustomKVSelection), "InputMeasurementKeys={A1;A2}; OutputMeasurements={A4}; NominalKVs=115,kV", "NominalKVs entry #2 (\"kV\") is not a valid floating-point number")]
     [InlineData(typeof(ConstantPublisher), "OutputMeasurements={A1}", "is not marked as a constant")]
