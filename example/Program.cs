@@ -77,15 +77,20 @@ while ((line = Console.ReadLine()) is not null)
 
         List<IMeasurement> batch = items.Select(ParseMeasurement).ToList();
 
-        if (adapter is FilterAdapterBase filter)
+        // As the host routes, the adapter is handed only the measurements among its inputs (all
+        // when it has none), and nothing when none of them is.
+        List<IMeasurement> routed = adapter.InputMeasurementKeys is { Length: > 0 } inputs ? batch.Where(measurement => inputs.Contains(measurement.Key)).ToList() : batch;
+
+        if (routed.Count > 0)
         {
-            filter.HandleNewMeasurements(batch);
+            if (adapter is FilterAdapterBase filter)
+                filter.HandleNewMeasurements(routed);
+            else
+                ((FacileActionAdapterBase)adapter).QueueMeasurementsForProcessing(routed);
+        }
+
+        if (adapter is FilterAdapterBase)
             Print(batch);
-        }
-        else
-        {
-            ((FacileActionAdapterBase)adapter).QueueMeasurementsForProcessing(batch);
-        }
     }
     catch (Exception ex)
     {

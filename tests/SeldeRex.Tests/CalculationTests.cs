@@ -60,7 +60,7 @@ public class CalculationTests
     [InlineData(typeof(StatusDrivesQualityOfReal), "InputMeasurementKeys={D1;A1}; OutputMeasurements={A2}", "D1=1:SuspectData A1=7|D1=1:ReceivedAsBad|D1=1:FlatlineAlarm", "A2=7:SuspectData | A2=7:ReceivedAsBad | A2=7:FlatlineAlarm")]
     [InlineData(typeof(UnitNMW), "InputMeasurementKeys={A1;A2;A3;D1;D2}; OutputMeasurements={A4;A5}", "A1=90 A2=20 A3=40 D1=1 D2=1|D2=0|A3=40:BadData", "A4=30 A5=60 | A4=90 A5=0 | A4=90:BadData A5=0:BadData")]
     [InlineData(typeof(UnitOnlineParallel), "InputMeasurementKeys={A1;D1;D2;A2;A3;A4;A5}; OutputMeasurements={D3}", "A1=50 D1=0 D2=1 A2=5 A3=20 A4=200 A5=5|A1=5|A1=50 D2=0", "D3=1 | D3=0 | D3=1:BadData")]
-    [InlineData(typeof(BitInverter), "TargetBits=1", "D1=1 D2=2", "D1=0 D2=3")]
+    [InlineData(typeof(BitInverter), "TargetBits=1; InputMeasurementKeys={D1;D2}", "D1=1 D2=2 D3=2", "D1=0 D2=3 D3=2")]
     [InlineData(typeof(StatusTopologyLive), "InputMeasurementKeys={D1;D2}", "D1=1 D2=2", "D1=1 D2=2")]
     public void AdapterPublishesWhatItComputesFromItsInputs(Type adapterType, string connectionString, string batches, string expected)
     {

@@ -40,25 +40,30 @@ internal sealed class Host : IDisposable
     public AdapterBase Adapter { get; }
 
     /// <summary>
-    /// Hands each <c>|</c>-separated batch in turn, timestamped <paramref name="timestamp"/> or now,
-    /// and gives what each published (a filter: the batch as it then stands), <c>-</c> for nothing.
+    /// Hands each <c>|</c>-separated batch in turn, timestamped <paramref name="timestamp"/> or now and
+    /// routed as the host does (only the adapter's inputs, all when it has none, nothing when none
+    /// is), and gives what each published (a filter: the batch as it then stands), <c>-</c> for nothing.
     /// </summary>
     public string Feed(string batches, DateTime? timestamp = null) =>
         string.Join(" | ", batches.Split('|').Select(batch =>
         {
             List<IMeasurement> measurements = batch.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(item => Parse(item, timestamp ?? DateTime.UtcNow)).ToList();
+            List<IMeasurement> routed = Adapter.InputMeasurementKeys is { Length: > 0 } inputs ? measurements.Where(measurement => inputs.Contains(measurement.Key)).ToList() : measurements;
             int publishedBefore;
 
             lock (m_published)
                 publishedBefore = m_published.Count;
 
-            if (Adapter is FilterAdapterBase filter)
+            if (routed.Count > 0)
             {
-                filter.HandleNewMeasurements(measurements);
-                return Show(measurements);
+                if (Adapter is FilterAdapterBase filter)
+                    filter.HandleNewMeasurements(routed);
+                else
+                    ((FacileActionAdapterBase)Adapter).QueueMeasurementsForProcessing(routed);
             }
 
-            ((FacileActionAdapterBase)Adapter).QueueMeasurementsForProcessing(measurements);
+            if (Adapter is FilterAdapterBase)
+                return Show(measurements);
 
             lock (m_published)
                 return Show(m_published.Skip(publishedBefore));
