@@ -49,9 +49,9 @@ public class AnalogMovementDetector : SCADACalcBase
         // layout.
         GSF.TimeSeries.MeasurementKey toleranceKey = InputMeasurementKeys[1];
 
-        // A bad sample leaves the baseline untouched. Until one valid sample has been seen,
-        // nothing is published at all.
-        if (IsQualityGarbage(sampleKey))
+        // A bad or null sample leaves the baseline untouched. Until one valid sample has been
+        // seen, nothing is published at all.
+        if (IsQualityGarbage(sampleKey) || IsAnalogNull(sampleKey))
         {
             // Still publish latched value with bad flags so downstream knows quality degraded.
             if (m_hasPrevious)

@@ -106,8 +106,8 @@ protected override void OnProcessMeasurements(IEnumerable<IMeasurement> measurem
     }
 
     // Batches that do not contain the trigger are ignored, so changes to the target inputs alone
-    // never fire.
-    if (!found)
+    // never fire. A null trigger is ignored too, so it never becomes the baseline.
+    if (!found || IsAnalogNull(key))
         return;
 
     double trigger = GetValue(key);

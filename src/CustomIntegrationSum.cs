@@ -137,8 +137,8 @@ public class CustomIntegrationSum : SCADACalcBase
 
         MeasurementKey sampleKeyLocal = InputMeasurementKeys[0];
 
-        // Bad quality samples are not integrated and publish the current totals with an error state
-        if (IsQualityGarbage(sampleKeyLocal) || IsQualitySuspect(sampleKeyLocal))
+        // Bad quality or null samples are not integrated and publish the current totals with an error state
+        if (IsQualityGarbage(sampleKeyLocal) || IsQualitySuspect(sampleKeyLocal) || IsAnalogNull(sampleKeyLocal))
         {
             // Suspect samples are rejected along with garbage ones. The totals published with the
             // error state are the unchanged previous values.

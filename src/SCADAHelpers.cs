@@ -42,7 +42,7 @@ namespace SeldeRex
         /// Any value within this distance of the sentinel counts as null; for example, -9.95E+33
         /// and -1.05E+34 both qualify, while -1E+29 does not.
         /// </summary>
-        public const double AnalogNullEpsilon = 1E+30D;
+        public const double AnalogNullEpsilon = 1E+33D;
 
         /// <summary>
         /// These are fixed trigonometric constants: sqrt(3), sin 30° and cos 30°.
