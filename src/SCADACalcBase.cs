@@ -10,7 +10,6 @@ using GSF.Diagnostics;
 using GSF.TimeSeries;
 using GSF.TimeSeries.Adapters;
 using GSF.TimeSeries.Data;
-using TimerExt = System.Timers.Timer;
 
 namespace SeldeRex;
 
@@ -74,7 +73,7 @@ public abstract class SCADACalcBase : FacileActionAdapterBase, ISCADACalc
     private readonly Dictionary<MeasurementKey, IMeasurement> m_lastPublishedOutputs = new();
     private readonly object m_lastPublishedOutputsLock = new();
     private FileBackedDictionary<string, double>? m_persistedStorage;
-    private TimerExt? m_scheduleTimer;
+    private Timer? m_scheduleTimer;
     private Dictionary<string, MeasurementKey>? m_additionalInputKeys;
     private bool m_disposed;
 
@@ -411,7 +410,7 @@ public abstract class SCADACalcBase : FacileActionAdapterBase, ISCADACalc
 
             // Created disabled so ticks only begin in Start, after the base adapter is running;
             // AutoReset keeps it firing every interval.
-            m_scheduleTimer = new TimerExt(ScheduleInterval)
+            m_scheduleTimer = new Timer(ScheduleInterval)
             {
                 AutoReset = true,
                 Enabled = false
