@@ -44,7 +44,7 @@ namespace SeldeRex
             // previous value as present.
             if (HasPersistedValue("m_previousValue"))
             {
-                m_previousValue = GetPersistedValue("m_previousValue", -1E+34);
+                m_previousValue = GetPersistedValue("m_previousValue", SCADAHelpers.AnalogNullSentinel);
                 m_previousFlags = (MeasurementStateFlags)(uint)GetPersistedValue("m_previousFlags", 0.0);
                 m_hasPrevious = true;
             }

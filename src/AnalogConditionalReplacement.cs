@@ -42,7 +42,7 @@ namespace SeldeRex
             // Flags are stored as a double and cast back through uint on restore.
             if (HasPersistedValue("m_previousValue"))
             {
-                m_previousValue = GetPersistedValue("m_previousValue", -1E+34);
+                m_previousValue = GetPersistedValue("m_previousValue", SCADAHelpers.AnalogNullSentinel);
                 m_previousFlags = (MeasurementStateFlags)(uint)GetPersistedValue("m_previousFlags", 0.0);
                 m_hasPrevious = true;
             }

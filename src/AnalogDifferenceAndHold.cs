@@ -36,7 +36,7 @@ namespace SeldeRex
             // a real difference.
             if (HasPersistedValue("m_previous"))
             {
-                m_previous = GetPersistedValue("m_previous", -1E+34);
+                m_previous = GetPersistedValue("m_previous", SCADAHelpers.AnalogNullSentinel);
                 m_previousFlags = (MeasurementStateFlags)(uint)GetPersistedValue("m_previousFlags", 0.0);
                 m_hasPrevious = true;
             }

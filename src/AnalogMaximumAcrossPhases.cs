@@ -39,7 +39,7 @@ namespace SeldeRex
             base.Initialize();
             if (HasPersistedValue("m_previousMax"))
             {
-                m_previousMax = GetPersistedValue("m_previousMax", -1E+34);
+                m_previousMax = GetPersistedValue("m_previousMax", SCADAHelpers.AnalogNullSentinel);
                 m_previousFlags = (MeasurementStateFlags)(uint)GetPersistedValue("m_previousFlags", 0.0);
                 m_hasPreviousMax = true;
             }

@@ -36,7 +36,7 @@ public class AnalogMovementDetector : SCADACalcBase
         // Restore previous value and status across service restarts.
         if (HasPersistedValue("m_previous"))
         {
-            m_previous = GetPersistedValue("m_previous", -1e34);
+            m_previous = GetPersistedValue("m_previous", SCADAHelpers.AnalogNullSentinel);
             m_lastStatus = GetPersistedStatus("m_lastStatus", 0) != 0;
             m_hasPrevious = true;
         }

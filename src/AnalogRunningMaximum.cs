@@ -31,7 +31,7 @@ public class AnalogRunningMaximum : SCADACalcBase
         base.Initialize();
         if (HasPersistedValue("m_max"))
         {
-            m_max = GetPersistedValue("m_max", -1e34);
+            m_max = GetPersistedValue("m_max", SCADAHelpers.AnalogNullSentinel);
             // Flags are stored as a double. Every uint converts to double exactly, so the cast
             // back restores them unchanged.
             m_maxFlags = (GSF.TimeSeries.MeasurementStateFlags)(uint)GetPersistedValue("m_maxFlags", 0d);

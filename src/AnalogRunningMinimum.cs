@@ -31,7 +31,7 @@ public class AnalogRunningMinimum : SCADACalcBase
         base.Initialize();
         if (HasPersistedValue("m_min"))
         {
-            m_min = GetPersistedValue("m_min", -1e34);
+            m_min = GetPersistedValue("m_min", SCADAHelpers.AnalogNullSentinel);
             // Flags are stored as a double. Every uint converts to double exactly, so the cast
             // back restores them unchanged.
             m_minFlags = (GSF.TimeSeries.MeasurementStateFlags)(uint)GetPersistedValue("m_minFlags", 0d);

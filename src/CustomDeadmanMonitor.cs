@@ -92,7 +92,7 @@ public override void Initialize()
     // first cycle has no baseline.
     if (HasPersistedValue(nameof(m_previousDeadman)))
     {
-        m_previousDeadman = GetPersistedValue(nameof(m_previousDeadman), -1E+34D);
+        m_previousDeadman = GetPersistedValue(nameof(m_previousDeadman), SCADAHelpers.AnalogNullSentinel);
         m_noChangeCycles = GetPersistedValue(nameof(m_noChangeCycles), 0.0d);
         m_hasPreviousDeadman = true;
     }

@@ -61,7 +61,7 @@ public override void Initialize()
 
     if (HasPersistedValue(nameof(m_previousValue)))
     {
-        m_previousValue = GetPersistedValue(nameof(m_previousValue), -1E+34D);
+        m_previousValue = GetPersistedValue(nameof(m_previousValue), SCADAHelpers.AnalogNullSentinel);
         m_hasPreviousValue = true;
     }
 }

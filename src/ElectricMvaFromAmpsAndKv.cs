@@ -34,7 +34,7 @@ namespace SeldeRex
             {
                 // Three-phase S = √3·I·V, with kV·A divided by 1000 to give MVA; e.g. 200 A at
                 // 13.8 kV gives ≈ 4.78 MVA.
-                mva = 1.7320508075688772D * LatestMeasurements[ampKey] * LatestMeasurements[kvKey] / 1000.0D;
+                mva = SCADAHelpers.SquareRootOf3 * LatestMeasurements[ampKey] * LatestMeasurements[kvKey] / 1000.0D;
             }
 
             PublishResult(mva);

@@ -59,7 +59,7 @@ namespace SeldeRex;
 /// </summary>
 public abstract class SCADACalcBase : FacileActionAdapterBase, ISCADACalc
 {
-    public const double DefaultValidTimeTolerance = 1200.0D;
+    public const double DefaultValidTimeTolerance = SCADAHelpers.DefaultValidTimeTolerance;
 
     public const EvaluationMode DefaultEvaluationMode = EvaluationMode.OnValueChange;
 
@@ -696,7 +696,7 @@ public abstract class SCADACalcBase : FacileActionAdapterBase, ISCADACalc
     /// <param name="variableName">Name (or index) of persisted variable name -- number will be converted to a string value.</param>
     /// <param name="defaultValue">Default value to use if persisted value has not been set yet.</param>
     /// <returns>Persisted value, if set; otherwise <paramref name="defaultValue"/>.</returns>
-    protected double GetPersistedValue(string variableName, double defaultValue = -1.0E34D) =>
+    protected double GetPersistedValue(string variableName, double defaultValue = SCADAHelpers.AnalogNullSentinel) =>
         SCADAHelpers.GetPersistedValue(PersistedStorage, variableName, defaultValue);
 
     /// <summary>
