@@ -56,7 +56,7 @@ public override IReadOnlyList<ArgumentSlot> GetArgumentLayout(int populatedSlotC
 /// <summary>
 /// Kilovolt magnitudes below this value yield zero amps instead of a division by a small voltage.
 /// </summary>
-private const double MvaThreshold = 2.5;
+private const double KvThreshold = 2.5;
 
 /// <summary>
 /// Processes measurements according to the SCADA calc equation.
@@ -81,14 +81,14 @@ protected override void OnProcessMeasurements(IEnumerable<IMeasurement> measurem
         double mvarValue = LatestMeasurements[mvarKey];
         double kvValue = LatestMeasurements[kvKey];
 
-        if (Math.Abs(kvValue) < MvaThreshold)
+        if (Math.Abs(kvValue) < KvThreshold)
         {
             value = 0.0D;
         }
         else
         {
             mwValue = Math.Abs(mwValue);
-            double mvaValue = Math.Abs(mvarValue);
+            mvarValue = Math.Abs(mvarValue);
 
             // Vector magnitude from MW and MVAR using an approximate hypotenuse.
             double magnitude;
@@ -96,23 +96,23 @@ protected override void OnProcessMeasurements(IEnumerable<IMeasurement> measurem
             // When either component is under 0.1 the other alone is used as the magnitude.
             if (mwValue < 0.1D)
             {
-                magnitude = mvaValue;
+                magnitude = mvarValue;
             }
-            else if (mvaValue < 0.1D)
+            else if (mvarValue < 0.1D)
             {
                 magnitude = mwValue;
             }
-            else if (mwValue > mvaValue)
+            else if (mwValue > mvarValue)
             {
-                double ratio = mvaValue / mwValue;
+                double ratio = mvarValue / mwValue;
                 // A polynomial in the smaller-to-larger ratio approximates the square root of the
                 // sum of squares; with 3 and 4, ratio 0.75 gives 4 × 1.2497 ≈ 5.0.
                 magnitude = mwValue * (1.0D + ((0.53208D - (0.11753D * ratio)) * ratio * ratio));
             }
             else
             {
-                double ratio = mwValue / mvaValue;
-                magnitude = mvaValue * (1.0D + ((0.53208D - (0.11753D * ratio)) * ratio * ratio));
+                double ratio = mwValue / mvarValue;
+                magnitude = mvarValue * (1.0D + ((0.53208D - (0.11753D * ratio)) * ratio * ratio));
             }
 
             // After the threshold check above this guard cannot be reached with a value this

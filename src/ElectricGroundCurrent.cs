@@ -61,11 +61,11 @@ public class ElectricGroundCurrent : SCADACalcBase
 
         // This is the real part of Ia + Ib·e^(-j120°) + Ic·e^(+j120°), which assumes the inputs
         // are magnitudes on an ideal 120° spacing.
-        double rattle = ampsA - (ampsB + ampsC) * SCADAHelpers.SineOf30;
-        double realAmps = (ampsB - ampsC) * SCADAHelpers.CosineOf30; // Sin(60°) equals cos(30°)
+        double realAmps = ampsA - (ampsB + ampsC) * SCADAHelpers.SineOf30;
+        double imaginaryAmps = (ampsB - ampsC) * SCADAHelpers.CosineOf30; // Sin(60°) equals cos(30°)
         // Example: balanced phases of 100 A each give a real part of 0 and an imaginary part of 0,
         // so the result is 0. Phase A at 100 A with B and C at 0 A gives 100 A.
-        double ground = Math.Sqrt(rattle * rattle + realAmps * realAmps);
+        double ground = Math.Sqrt(realAmps * realAmps + imaginaryAmps * imaginaryAmps);
 
         PublishResult(ground, MeasurementStateFlags.Normal, 0);
     }

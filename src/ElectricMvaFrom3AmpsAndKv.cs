@@ -32,9 +32,9 @@ namespace SeldeRex
 
             // A null phase current counts as zero amps, so the sum still publishes from the
             // remaining phases.
-            double ampASum = IsAnalogNull(ampA) ? 0.0D : LatestMeasurements[ampA];
-            double ampBSum = IsAnalogNull(ampB) ? 0.0D : LatestMeasurements[ampB];
-            double ampCSum = IsAnalogNull(ampC) ? 0.0D : LatestMeasurements[ampC];
+            double ampAValue = IsAnalogNull(ampA) ? 0.0D : LatestMeasurements[ampA];
+            double ampBValue = IsAnalogNull(ampB) ? 0.0D : LatestMeasurements[ampB];
+            double ampCValue = IsAnalogNull(ampC) ? 0.0D : LatestMeasurements[ampC];
 
             double mva3 = 0.0D;
 
@@ -45,7 +45,7 @@ namespace SeldeRex
                 double kvVal = LatestMeasurements[kv];
                 // Dividing by 1000·√3 turns the amp sum times kV into MVA; e.g. 100 A per phase at
                 // 13.8 kV gives 300 × 13.8 / 1732.05 ≈ 2.39 MVA.
-                mva3 = (ampASum + ampBSum + ampCSum) * kvVal / 1732.0508075688772D;
+                mva3 = (ampAValue + ampBValue + ampCValue) * kvVal / 1732.0508075688772D;
             }
 
             PublishResult(mva3);
