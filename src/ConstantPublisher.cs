@@ -123,7 +123,7 @@ public override void Initialize()
 protected override void OnProcessScheduledEvent()
 {
     // One sample per output is built in output order and sent as a single batch.
-    IMeasurement[] publishedMetadata = new IMeasurement[OutputMeasurements.Length];
+    IMeasurement[] heartbeats = new IMeasurement[OutputMeasurements.Length];
 
     for (int i = 0; i < OutputMeasurements.Length; i++)
     {
@@ -131,10 +131,10 @@ protected override void OnProcessScheduledEvent()
         // consumers see a fresh good sample each interval.
         Measurement heartbeat = Measurement.Clone(OutputMeasurements[i], 0.0D, RealTime);
         heartbeat.StateFlags = MeasurementStateFlags.Normal;
-        publishedMetadata[i] = heartbeat;
+        heartbeats[i] = heartbeat;
     }
 
-    OnNewMeasurements(publishedMetadata);
+    OnNewMeasurements(heartbeats);
 }
 
 #endregion

@@ -123,17 +123,17 @@ protected override void OnProcessMeasurements(IEnumerable<IMeasurement> measurem
     }
 
     // Any exact difference counts as a change; there is no deadband.
-    bool changeWasExpected = trigger != m_previousValue;
+    bool changed = trigger != m_previousValue;
 
     // Update baseline AFTER comparison so the next call sees this sample as the new "previous".
     m_previousValue = trigger;
 
     // Persistence happens only on change, since an unchanged value leaves the saved baseline
     // correct.
-    if (changeWasExpected)
+    if (changed)
         SetPersistedValue(nameof(m_previousValue), m_previousValue);
 
-    if (!changeWasExpected)
+    if (!changed)
         return;
 
     // Only fire when the trigger quality is good.

@@ -34,7 +34,7 @@ namespace SeldeRex
         /// <summary>
         /// Default value for the <see cref="TrackLatestMeasurements"/> metadata setting.
         /// </summary>
-        public const bool DefaultTrackLatestMeasurements = SCADAHelpers.DefaultTrackLatestUpdates;
+        public const bool DefaultTrackLatestMeasurements = SCADAHelpers.DefaultTrackLatestMeasurements;
 
         /// <summary>
         /// Default value for the <see cref="TrackLastProcessedInputs"/> metadata setting.

@@ -30,9 +30,9 @@ namespace SeldeRex
         public const double DefaultValidTimeTolerance = 1200.0D;
 
         /// <summary>
-        /// Default value for the <c>TrackLatestUpdates</c> metadata setting.
+        /// Default value for the <c>TrackLatestMeasurements</c> metadata setting.
         /// </summary>
-        internal const bool DefaultTrackLatestUpdates = true;
+        internal const bool DefaultTrackLatestMeasurements = true;
 
         /// <summary>
         /// This value marks an analog reading as "set to null".

@@ -52,16 +52,16 @@ namespace SeldeRex
             double nameplateMw = GetValue(InputMeasurementKeys[n - 2]);
             // Example: 5 percent of a 200 MW nameplate gives 10 MW, then clamped into [lower,
             // upper].
-            double nameplatePct = GetValue(InputMeasurementKeys[n - 1]) / 100.0 * nameplateMw;
+            double onlineMwThreshold = GetValue(InputMeasurementKeys[n - 1]) / 100.0 * nameplateMw;
 
-            if (nameplatePct <= threshLower)
-                nameplatePct = threshLower;
+            if (onlineMwThreshold <= threshLower)
+                onlineMwThreshold = threshLower;
             // The upper clamp is applied last, so upper wins when lower > upper.
-            if (nameplatePct >= threshUpper)
-                nameplatePct = threshUpper;
+            if (onlineMwThreshold >= threshUpper)
+                onlineMwThreshold = threshUpper;
 
             bool mwGood = IsQualityGood(keyMw);
-            bool mwOnline = mwGood && GetValue(keyMw) >= nameplatePct;
+            bool mwOnline = mwGood && GetValue(keyMw) >= onlineMwThreshold;
 
             bool hasParallel = false;
             bool anyBreakerUp = false;
