@@ -75,11 +75,9 @@ namespace SeldeRex
 
             // The second output is the reset status, built as set, so the paired sum/count can be
             // cleared after each average.
-            PublishResults(new[]
-            {
-                (average, (MeasurementStateFlags?)avgFlags),
-                (SCADAHelpers.BuildStatus(true, false), (MeasurementStateFlags?)null),
-            });
+            PublishResults(
+                (average, avgFlags),
+                (SCADAHelpers.BuildStatus(true, false), null));
         }
     }
 }

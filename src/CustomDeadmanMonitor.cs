@@ -112,15 +112,14 @@ protected override void OnProcessScheduledEvent()
     double operative = GetValue(InputMeasurementKeys[3]);
     double deadmanValue = GetValue(deadmanKey);
     bool unreliable = IsTelemetryFailed(deadmanKey) || IsOld(deadmanKey);
-    bool hasPrevious = m_hasPreviousDeadman;
-    bool deadmanChanged = hasPrevious && Math.Abs(deadmanValue - m_previousDeadman) >= requiredChange;
+    bool deadmanChanged = m_hasPreviousDeadman && Math.Abs(deadmanValue - m_previousDeadman) >= requiredChange;
 
     bool okay;
     MeasurementStateFlags alarmFlags = MeasurementStateFlags.Normal;
 
     // An unreliable signal, a missing baseline or too small a change each count as a no-change
     // cycle.
-    if (unreliable || !hasPrevious || !deadmanChanged)
+    if (unreliable || !m_hasPreviousDeadman || !deadmanChanged)
     {
         // Once the count reaches max cycles it stops growing and the alarm stays raised until a
         // real change resets it; with max 3 the fourth stale cycle alarms.

@@ -88,15 +88,12 @@ public override IReadOnlyList<ArgumentSlot> GetArgumentLayout(int populatedSlotC
 /// <param name="measurements">Measurements to be processed.</param>
 protected override void OnProcessMeasurements(IEnumerable<IMeasurement> measurements)
 {
-    // The batch is materialized once so it can be scanned without enumerating the source again.
-    IList<IMeasurement> measurementList = measurements as IList<IMeasurement> ?? new List<IMeasurement>(measurements);
-
     MeasurementKey key = InputMeasurementKeys[0];
 
     // Only evaluate when the trigger measurement is part of this batch
     bool found = false;
 
-    foreach (IMeasurement measurement in measurementList)
+    foreach (IMeasurement measurement in measurements)
     {
         if (measurement.Key == key)
         {

@@ -94,15 +94,12 @@ public class CustomIntegrationSum : SCADACalcBase
     /// <inheritdoc/>
     protected override void OnProcessMeasurements(IEnumerable<IMeasurement> measurements)
     {
-        // The input is materialised once because it is walked again below; an existing list is
-        // reused rather than copied.
-        IList<IMeasurement> inputMeasurements = measurements as IList<IMeasurement> ?? [.. measurements];
         MeasurementKey sampleKey = InputMeasurementKeys[0];
         MeasurementKey resetKey = InputMeasurementKeys[1];
         bool resetTriggered = false;
         bool sampleReceived = false;
 
-        foreach (IMeasurement item in inputMeasurements)
+        foreach (IMeasurement item in measurements)
         {
             // Keys are compared by reference, which relies on the framework handing out one shared
             // MeasurementKey instance per signal.
@@ -135,10 +132,8 @@ public class CustomIntegrationSum : SCADACalcBase
         if (!sampleReceived)
             return;
 
-        MeasurementKey sampleKeyLocal = InputMeasurementKeys[0];
-
         // Bad quality or null samples are not integrated and publish the current totals with an error state
-        if (IsQualityGarbage(sampleKeyLocal) || IsQualitySuspect(sampleKeyLocal) || IsAnalogNull(sampleKeyLocal))
+        if (IsQualityGarbage(sampleKey) || IsQualitySuspect(sampleKey) || IsAnalogNull(sampleKey))
         {
             // Suspect samples are rejected along with garbage ones. The totals published with the
             // error state are the unchanged previous values.
@@ -146,11 +141,11 @@ public class CustomIntegrationSum : SCADACalcBase
             return;
         }
 
-        m_sum += GetValue(sampleKeyLocal);
+        m_sum += GetValue(sampleKey);
         m_count += 1.0;
         // Flags accumulate by OR until the next reset, so one flagged sample marks the sum for the
         // rest of the window.
-        m_sumFlags |= GetStateFlags(sampleKeyLocal);
+        m_sumFlags |= GetStateFlags(sampleKey);
         PersistState();
 
         // count output carries cleared flags; sum output carries the accumulated sample flags

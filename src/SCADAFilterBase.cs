@@ -415,15 +415,7 @@ namespace SeldeRex
         {
             // The input is materialized into a list at most once, because it is enumerated up to
             // three times below and the source may be enumerable only once.
-            IList<IMeasurement> inputMeasurements = measurements as IList<IMeasurement>;
-
-            if (measurements is not IList<IMeasurement>)
-            {
-                inputMeasurements = new List<IMeasurement>();
-                ((List<IMeasurement>)inputMeasurements).AddRange(measurements);
-            }
-
-            IList<IMeasurement> inputs = inputMeasurements!;
+            IList<IMeasurement> inputs = measurements as IList<IMeasurement> ?? new List<IMeasurement>(measurements);
 
             // Both caches are updated before OnProcessMeasurements so that derived-class logic
             // reading GetValue or GetStatus sees this batch.

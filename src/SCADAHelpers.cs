@@ -619,7 +619,7 @@ namespace SeldeRex
             // A missing key yields zero, which cannot be told apart from a real zero without
             // HasLatestMeasurement.
             if (!adapter.HasLatestMeasurement(key))
-                return 0L;
+                return 0.0D;
 
             return adapter.LatestMeasurements[key];
         }
